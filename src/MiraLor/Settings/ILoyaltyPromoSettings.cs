@@ -6,8 +6,10 @@ namespace MiraLor.Settings;
 /// <summary>
 /// Times the loyalty promotion dialog and notification were last shown; both read as
 /// DateTime.MinValue until first written.
+/// The dialog and the notification keep separate timestamps, so each is throttled on its own.
 /// </summary>
-public interface ILoyaltyPromoSettings
+[GenerateSettingsRepositoryExtensionMethods("IMobiOfficePromoSettings")]
+public interface ILoyaltyPromoSettings : ISettings
 {
     DateTime DialogLastDisplayed { get; set; }
 
@@ -96,7 +98,7 @@ public static class ILoyaltyPromoSettingsExtensions
          set => SetProperty(value, nameof(NotificationLastDisplayed));
      }
 
-     protected override T? GetDefaultValue<T>(string propertyName) {
+     protected override T? GetDefaultValue<T>(string propertyName) where T : default {
           if (defaultValues.TryGetValue(propertyName, out var val)) {
             return (T?)val;
          }

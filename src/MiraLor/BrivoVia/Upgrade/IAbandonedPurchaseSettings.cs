@@ -6,8 +6,10 @@ namespace MiraLor.BrivoVia.Upgrade;
 /// <summary>
 /// Local state of a purchase started but not finished, kept so it can be resumed with the same
 /// discount, test group, flow and add-ons.
+/// Shared between processes; ProcessId and ProcessName identify the process that stored the cart.
 /// </summary>
-public interface IAbandonedPurchaseSettings
+[GenerateSettingsRepositoryExtensionMethods("IAbandonedPurchaseSettings")]
+public interface IAbandonedPurchaseSettings : ISettings
 {
     string? DiscountCode { get; set; }
     string? AbTestGroup { get; set; }
@@ -15,6 +17,7 @@ public interface IAbandonedPurchaseSettings
     string? InApp { get; set; }
     bool HasTrial { get; set; }
     /// <summary>
+    /// Add-ons are kept as strings and read back through GetAddOns and GetSelectedAddOns.
     /// Comma-joined add-on lists; read and write them through the GetAddOns and SetAddOns helpers
     /// so the separator and the empty-list handling stay consistent.
     /// </summary>
@@ -174,7 +177,7 @@ public static class IAbandonedPurchaseSettingsExtensions
          set => SetProperty(value, nameof(Modified));
      }
 
-     protected override T? GetDefaultValue<T>(string propertyName) {
+     protected override T? GetDefaultValue<T>(string propertyName) where T : default {
           if (defaultValues.TryGetValue(propertyName, out var val)) {
             return (T?)val;
          }

@@ -7,12 +7,16 @@ namespace MiraLor.BrivoVia.Upgrade;
 /// Local settings shared around a purchase notification: the GA4 tracking id, the id of the
 /// activated process, and when the entry was last changed.
 /// </summary>
-public interface IPurchaseNotificationSettings
+[GenerateSettingsRepositoryExtensionMethods(nameof(IPurchaseNotificationSettings))]
+public interface IPurchaseNotificationSettings : ISettings
 {
     /// <summary>
     /// Declared non-nullable, but with no registered default it reads as null until written.
     /// </summary>
     string GA4TrackingId { get; set; }
+    /// <summary>
+    /// Zero means the reminder was already taken or no process was activated.
+    /// </summary>
     int ActivatedProcessId { get; set; }
     DateTime Modified { get; set; }
 }
@@ -105,7 +109,7 @@ public static class IPurchaseNotificationSettingsExtensions
          set => SetProperty(value, nameof(Modified));
      }
 
-     protected override T? GetDefaultValue<T>(string propertyName) {
+     protected override T? GetDefaultValue<T>(string propertyName) where T : default {
           if (defaultValues.TryGetValue(propertyName, out var val)) {
             return (T?)val;
          }

@@ -416,7 +416,7 @@ namespace MiraLor.Controls.Dialogs.Trial.TrialAvailability
             // InApps that do not have a trial are added all as unconsumed to prevent switching between them and have the trial consumed
             foreach (string inApp in inAppsWithoutTrial)
             {
-                inAppTrialsStatuses.Add(inApp, new InAppTrialStatus(isAvailable: false, isConsumed: false));
+                inAppTrialsStatuses.Add(inApp, new InAppTrialStatus(IsAvailable: false, IsConsumed: false));
             }
 
             return inAppTrialsStatuses;
@@ -426,7 +426,7 @@ namespace MiraLor.Controls.Dialogs.Trial.TrialAvailability
         {
             // Distinct avoids a duplicate key exception when the configured in-app list repeats an
             // entry.
-            return inApps.Distinct().ToDictionary(inApp => inApp, inApp => new InAppTrialStatus(isAvailable: false, isConsumed: false));
+            return inApps.Distinct().ToDictionary(inApp => inApp, inApp => new InAppTrialStatus(IsAvailable: false, IsConsumed: false));
         }
 
         private void SetTrialProperties(Dictionary<string, InAppTrialStatus> trialAvailabilities)

@@ -1,0 +1,6 @@
+namespace MiraLor.Controls.Dialogs.PersonalPromo;
+
+public interface IPersonalPromoAdmission
+{
+    bool HasPersonalPromo { get; }
+}

@@ -1,0 +1,6 @@
+namespace MiraLor.Controls.Dialogs.Trial.TrialAvailability;
+
+public interface ITrialAvailability
+{
+    bool IsTrialAvailable { get; }
+}

@@ -1,0 +1,6 @@
+namespace MiraLor.Controls.Dialogs.Winback;
+
+public interface IWinbackAdmission
+{
+    bool IsInWinback { get; }
+}

@@ -1,0 +1,6 @@
+namespace MiraLor.TagManager.Providers.AppLinks;
+
+public interface IWebPaywallConfigProvider
+{
+    WebPaywallConfiguration GetWebPaywallConfig();
+}

@@ -1,0 +1,3 @@
+namespace MiraLor.TagManager.Providers.AppLinks;
+
+public sealed record WebPaywallConfiguration(string PaywallUrl);

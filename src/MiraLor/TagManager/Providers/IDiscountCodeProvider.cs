@@ -1,0 +1,6 @@
+namespace MiraLor.TagManager.Providers;
+
+public interface IDiscountCodeProvider
+{
+    string? GetDiscountCode();
+}

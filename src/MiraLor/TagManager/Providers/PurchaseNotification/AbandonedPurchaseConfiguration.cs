@@ -1,0 +1,3 @@
+namespace MiraLor.TagManager.Providers.PurchaseNotification;
+
+public sealed record AbandonedPurchaseConfiguration(bool IsEnabled);

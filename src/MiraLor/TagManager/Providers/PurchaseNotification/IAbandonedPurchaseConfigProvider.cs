@@ -1,0 +1,6 @@
+namespace MiraLor.TagManager.Providers.PurchaseNotification;
+
+public interface IAbandonedPurchaseConfigProvider
+{
+    AbandonedPurchaseConfiguration GetAbandonedPurchaseConfig();
+}

@@ -1,0 +1,8 @@
+namespace MiraLor.Utils.Analytics;
+
+public interface IActivateWithKeyAnalytics
+{
+    void TrackActivateWithKeySuccess(string triggeredBy);
+
+    void TrackActivateWithKeyFail(string triggeredBy, string errorCode);
+}

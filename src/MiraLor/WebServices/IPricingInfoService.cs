@@ -1,0 +1,6 @@
+namespace MiraLor.WebServices;
+
+public interface IPricingInfoService
+{
+    Task<PlansInfo> GetPlansInfo(IEnumerable<string> inApps);
+}

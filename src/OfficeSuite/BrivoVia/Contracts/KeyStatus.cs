@@ -1,0 +1,9 @@
+namespace OfficeSuite.BrivoVia.Contracts;
+
+public enum KeyStatus
+{
+    Unknown,
+    Valid,
+    Consumed,
+    Expired,
+}

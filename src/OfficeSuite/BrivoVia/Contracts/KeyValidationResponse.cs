@@ -1,0 +1,6 @@
+namespace OfficeSuite.BrivoVia.Contracts;
+
+public sealed class KeyValidationResponse
+{
+    public KeyStatus Status { get; set; }
+}

@@ -1,0 +1,9 @@
+namespace OfficeSuite.BrivoVia.Exceptions;
+
+public enum ApiErrorCode
+{
+    Unknown,
+    InvalidSubscriptionKey,
+    SubscriptionKeyAlreadyActivated,
+    SubscriptionKeyNotValidForThisProduct,
+}

@@ -1,0 +1,6 @@
+namespace OfficeSuite.TagManager.MsTagManager.Containers;
+
+public interface ITagManagerContainerIdProvider
+{
+    string GetContainerId();
+}

@@ -1,0 +1,6 @@
+namespace QuareFen.BrivoVia.DeviceIdentification;
+
+public interface IDeviceIdService
+{
+    string GetDeviceId();
+}

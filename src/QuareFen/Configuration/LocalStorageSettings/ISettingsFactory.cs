@@ -1,0 +1,6 @@
+namespace QuareFen.Configuration.LocalStorageSettings;
+
+public interface ISettingsFactory<T>
+{
+    T CreateSettings();
+}

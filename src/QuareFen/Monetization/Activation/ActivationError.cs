@@ -1,0 +1,10 @@
+namespace QuareFen.Monetization.Activation;
+
+public enum ActivationError
+{
+    Unknown,
+    Timeout,
+    NotAvailable,
+    AlreadyUsed,
+    NotInstalledProduct,
+}

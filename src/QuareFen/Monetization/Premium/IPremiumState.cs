@@ -1,0 +1,6 @@
+namespace QuareFen.Monetization.Premium;
+
+public interface IPremiumState
+{
+    bool IsPremium { get; }
+}
