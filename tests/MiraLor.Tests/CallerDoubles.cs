@@ -1,4 +1,15 @@
 using MiraLor.AppMode;
+using MiraLor.Cloud;
+using MiraLor.Controls.Dialogs.Trial.TrialAvailability;
+using MiraLor.Controls.Dialogs.Winback;
+using MiraLor.TagManager.Providers;
+using MiraLor.TagManager.Providers.ABTests;
+using MiraLor.TagManager.Providers.AppLinks;
+using MiraLor.Utils;
+using MiraLor.Utils.Analytics;
+using OfficeSuite.TagManager.MsTagManager.Containers;
+using QuareFen.BrivoVia.Features;
+using QuareFen.Monetization.Activation;
 using MiraLor.Controls.Dialogs.PersonalPromo;
 using MiraLor.Controls.Dialogs.Trial.TrialConfigProvider;
 using MiraLor.TagManager.Providers.FallbackPromo;
@@ -224,4 +235,71 @@ public sealed class AccountServer : IBrivoViaService, IUserProvider, IBrivoVia
     }
 
     private Task<T> Answer<T>(Func<T> answer) => Failure is null ? Task.FromResult(answer()) : Task.FromException<T>(Failure);
+}
+
+/// <summary>
+/// What the web paywall is opened with; records what is tracked and opened, in order.
+/// </summary>
+public sealed class Browser : IWebUrlBuilder, IUriOpener, IGA4Analytics, IDiscountCodeProvider, IABTestGroup, IWebPaywallConfigProvider,
+    IMtmSetupProvider, ITagManagerContainerIdProvider, IFourLetterLanguageProvider, IWinbackAdmission, ITrialAvailability
+{
+    public List<string> Calls { get; } = [];
+
+    public bool IsInWinback { get; set; }
+
+    public bool IsTrialAvailable { get; set; }
+
+    public string? ABTestGroup => "B";
+
+    public string Code => "en-US";
+
+    public string? GetDiscountCode() => "WINTER";
+
+    public WebPaywallConfiguration GetWebPaywallConfig() => new("https://paywall.example.org/");
+
+    public MtmSetup GetMtmSetupOrEmpty() => new() { ContainerId = "stored" };
+
+    public string GetContainerId() => "current";
+
+    public Task<string> BuildWebPaywallUrl(string account, string token, string baseUrl, string clickedBy, string? discountCode, string? deviceId, string? abTestGroup, bool isTrialAvailable, string? flow, string languageCode, string screenName, MtmSetup mtmSetup) =>
+        Task.FromResult($"{baseUrl}?account={account}&token={token}&{Query(clickedBy, discountCode, deviceId, abTestGroup, isTrialAvailable, flow, languageCode, screenName, mtmSetup)}");
+
+    public Task<string> BuildWebPaywallUrl(string baseUrl, string clickedBy, string? discountCode, string? deviceId, string? abTestGroup, bool isTrialAvailable, string? flow, string languageCode, string screenName, MtmSetup mtmSetup) =>
+        Task.FromResult($"{baseUrl}?{Query(clickedBy, discountCode, deviceId, abTestGroup, isTrialAvailable, flow, languageCode, screenName, mtmSetup)}");
+
+    public void TrackPremiumShownStep1(GA4UserFlowData userFlowData, string screenName, bool isTrialAvailable) =>
+        Calls.Add($"tracked {screenName} from {userFlowData.ScreenName}, trial {isTrialAvailable}");
+
+    public void OpenSafe(string url) => Calls.Add($"opened {url}");
+
+    private static string Query(string clickedBy, string? discountCode, string? deviceId, string? abTestGroup, bool isTrialAvailable, string? flow, string languageCode, string screenName, MtmSetup mtmSetup) =>
+        $"by={clickedBy}&discount={discountCode}&device={deviceId}&group={abTestGroup}&trial={isTrialAvailable}&flow={flow}&lang={languageCode}&screen={screenName}&container={mtmSetup.ContainerId}";
+}
+
+/// <summary>
+/// What key redemption is handed: the product's features, the one-off check, the local key store and analytics.
+/// </summary>
+public sealed class KeyRedemption : IProductRelevantFeatures, IPurchaseVerifier, IActivationKeyWriter, IActivateWithKeyAnalytics
+{
+    public IEnumerable<string> Features => ["ads-free", "storage", "legacy"];
+
+    public IEnumerable<string> FeaturesExcludedFromKeyRedemption => ["legacy"];
+
+    public string? PreviousOneOffEdition { get; set; }
+
+    public List<string> WrittenKeys { get; } = [];
+
+    public List<string> Tracked { get; } = [];
+
+    public bool IsPreviousOneOff(PurchaseInfoModel purchase, out string? oneOff)
+    {
+        oneOff = purchase.Available.ContainsKey("ads-free") ? PreviousOneOffEdition : null;
+        return oneOff is not null;
+    }
+
+    public void WriteActivationKey(string activationKey) => WrittenKeys.Add(activationKey);
+
+    public void TrackActivateWithKeySuccess(string triggeredBy) => Tracked.Add($"success {triggeredBy}");
+
+    public void TrackActivateWithKeyFail(string triggeredBy, string errorCode) => Tracked.Add($"fail {triggeredBy} {errorCode}");
 }
