@@ -1,4 +1,6 @@
 using MiraLor.Controls.Dialogs.Trial.TrialAvailability;
+using MiraLor.Settings;
+using QuareFen.Configuration.LocalStorageSettings;
 using OfficeSuite.BrivoVia.Exceptions;
 
 namespace MiraLor.Tests;
@@ -10,9 +12,14 @@ public class TrialAvailabilityTests : IDisposable
     private readonly AccountServer server = new();
     private readonly Store store = new();
     private readonly ApplicationMode mode = new();
+    private readonly LocalStorageSettingsRepository repository;
     private readonly WpfTrialAvailabilitySettings cache;
 
-    public TrialAvailabilityTests() => cache = new(new Logger(), folder.Open());
+    public TrialAvailabilityTests()
+    {
+        repository = folder.Open();
+        cache = new(new Logger(), repository);
+    }
 
     public void Dispose() => folder.Dispose();
 
@@ -63,6 +70,18 @@ public class TrialAvailabilityTests : IDisposable
         Assert.True(trial.IsTrialAvailable);
 
         store.Offer("yearly");
+        Assert.False(trial.IsTrialAvailable);
+    }
+
+    [Fact]
+    public async Task TheCachedAnswerIsRefreshedAfterADay()
+    {
+        var trial = await Started();
+        server.ConsumedByAccount.Add("yearly");
+        repository.Write((ITrialAvailabilitiesSettings settings) => settings.LastRefreshUtc = DateTime.UtcNow.AddHours(-25));
+
+        store.Offer("monthly", "yearly");
+
         Assert.False(trial.IsTrialAvailable);
     }
 
