@@ -54,16 +54,12 @@ public sealed class LocalStorageSettingsRepository : ISharedSettingsRepository
 
     public void LoadAndStore<T>(Action<T> action, ISettingsFactory<T> settingsFactory) where T : ISettings
     {
-        T settings = Load(settingsFactory);
-        action(settings);
-        Store(settings, settingsFactory);
+        LoadAndStore(action, settingsFactory, dataLoadingMode: null);
     }
 
     public void LoadAndStore<T>(Action<T> action, ISettingsFactory<T> settingsFactory, DataLoadingMode dataLoadingMode) where T : ISettings
     {
-        T settings = Load(settingsFactory, dataLoadingMode);
-        action(settings);
-        Store(settings, settingsFactory);
+        LoadAndStore(action, settingsFactory, (DataLoadingMode?)dataLoadingMode);
     }
 
     public void LoadAndStoreAtomic<T>(Action<T> action, ISettingsFactory<T> settingsFactory) where T : ISettings
@@ -89,6 +85,13 @@ public sealed class LocalStorageSettingsRepository : ISharedSettingsRepository
         }
 
         return settings;
+    }
+
+    private void LoadAndStore<T>(Action<T> action, ISettingsFactory<T> settingsFactory, DataLoadingMode? dataLoadingMode) where T : ISettings
+    {
+        T settings = Load(settingsFactory, dataLoadingMode);
+        action(settings);
+        Store(settings, settingsFactory);
     }
 
     private static string CategoryOf(Settings settings)
