@@ -40,8 +40,8 @@ public class DialogAdmissionTests : IDisposable
     }
 
     [Theory]
-    [InlineData(20, true, 21)]
-    [InlineData(21, false, 0)]
+    [InlineData(19, true, 20)]
+    [InlineData(20, false, 0)]
     public void TipsStopAfterTheLast(int stored, bool expected, int expectedTip)
     {
         var repository = folder.Open();

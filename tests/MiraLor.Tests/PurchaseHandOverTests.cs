@@ -96,6 +96,7 @@ public class PurchaseHandOverTests : IDisposable
     {
         var created = new TaskCompletionSource(TaskCreationOptions.RunContinuationsAsynchronously);
         var subscriptions = new SharedSettingsCreatedSubscriptions(folder.Open());
+        Assert.Equal(-1, subscriptions.Take());
         using var subscription = subscriptions.Subscribe(() => created.TrySetResult());
 
         folder.Open().Write((ISubscriptionCreatedNotificationSettings settings) => settings.SubscriptionId = 77);

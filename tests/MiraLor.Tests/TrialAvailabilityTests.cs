@@ -112,11 +112,15 @@ public class TrialAvailabilityTests : IDisposable
         Assert.Equal(expected, trial.IsTrialAvailable);
     }
 
-    [Fact]
-    public async Task OneConsumedInAppBlocksEveryTrialUnlessOnlyTheFeaturedOneIsChecked()
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]
+    public async Task OneConsumedInAppBlocksEveryTrialUnlessOnlyTheFeaturedOneIsChecked(bool startedPremium)
     {
         store.ConsumedOnDevice.Add("monthly");
+        mode.IsPremium = startedPremium;
         var trial = await Started();
+        mode.Change(isPremium: false, hasAnyProductPremiumFeature: false);
         Assert.False(trial.IsTrialAvailable);
 
         store.ChangePersonalPromo(true);

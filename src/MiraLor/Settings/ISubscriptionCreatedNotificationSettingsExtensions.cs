@@ -45,7 +45,10 @@ namespace MiraLor.Settings
         {
             public static string CategoryName = "ISubscriptionCreatedNotificationSettings";
 
-            static readonly Dictionary<string, object> defaultValues = new Dictionary<string, object>();
+            static readonly Dictionary<string, object> defaultValues = new Dictionary<string, object>()
+            {
+                { "SubscriptionId", -1L },
+            };
 
             static Dictionary<string, Key> propertyNameToKey = null;
 
@@ -76,8 +79,8 @@ namespace MiraLor.Settings
 
 
             /// <summary>
-            /// Reads 0 when nothing was stored, because defaultValues is empty; 0 is therefore
-            /// indistinguishable from an explicitly stored 0.
+            /// Reads -1, the default in defaultValues, when nothing was stored: no subscription is
+            /// waiting.
             /// </summary>
             public long SubscriptionId
             {

@@ -94,14 +94,14 @@ public class TipOfTheDayDialogSettings
 
     /// <summary>
     /// A tip is due once delayInMinutes have passed since the last showing and the stored number is
-    /// at most MaxTipNumber. Example: stored 20 gives 21; stored 21 gives none. A delay of 0 or
+    /// below MaxTipNumber. Example: stored 19 gives 20; stored 20 gives none. A delay of 0 or
     /// less is always met.
     /// </summary>
     private static bool TryGetNextTip(ITipOfTheDayDialogSettings settings, DateTime utcNow, int delayInMinutes, out int tipNumber)
     {
         // If it has been more than DelayInMinutes, a new dialog cycle begins
         if ((utcNow - settings.LastTimeDisplayed).TotalMinutes >= delayInMinutes
-            && settings.TipNumber <= MaxTipNumber)
+            && settings.TipNumber < MaxTipNumber)
         {
             tipNumber = settings.TipNumber + 1;
             return true;

@@ -77,17 +77,17 @@ namespace MiraLor.Controls.Dialogs.Trial.TrialAvailability
             inAppsProvider.Changed += InAppsChanged;
             trialConfigProvider.Changed += TrialConfigurationProviderChanged;
             applicationMode.ModeChanged += ApplicationMode_ModeChanged;
+            personalPromoMonitoring.PromoAvailabilityChanged += PersonalPromoMonitoring_PromoAvailabilityChanged;
 
             try
             {
                 await UpdateTrialAvailabilities();
 
-                // Promo monitoring starts only in free mode here. Later premium changes start or
-                // stop it in ApplicationMode_ModeChanged.
+                // Promo monitoring starts only in free mode here, but its changes are handled in
+                // any mode. Later premium changes start or stop it in ApplicationMode_ModeChanged.
                 if (applicationMode.IsFree)
                 {
                     registries.TryReadStartupDate(out DateTime installationDateUtc);
-                    personalPromoMonitoring.PromoAvailabilityChanged += PersonalPromoMonitoring_PromoAvailabilityChanged;
                     personalPromoMonitoring.Start(installationDateUtc);
                 }
             }
