@@ -58,6 +58,20 @@ public class SettingsRepositoryTests : IDisposable
     }
 
     [Fact]
+    public void AWriteFromAStaleCopyKeepsWhatAnotherRepositoryStored()
+    {
+        DateTime displayed = new(2026, 12, 13, 21, 50, 0, DateTimeKind.Utc);
+        var stale = folder.Open();
+        Assert.Equal(0, stale.Read<IMsiCleanupDialogSettings>().WelcomeStepDisplayCount);
+
+        folder.Open().Write((IMsiCleanupDialogSettings settings) => settings.WelcomeStepDisplayCount = 77);
+        stale.Write((IMsiCleanupDialogSettings settings) => settings.LastDisplayedUtc = displayed);
+
+        var stored = folder.Open().Read<IMsiCleanupDialogSettings>();
+        Assert.Equal((77, displayed), (stored.WelcomeStepDisplayCount, stored.LastDisplayedUtc));
+    }
+
+    [Fact]
     public void StoringKeepsTheCategorysOtherKeys()
     {
         var repository = folder.Open();

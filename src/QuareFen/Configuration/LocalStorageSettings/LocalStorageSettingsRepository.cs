@@ -35,6 +35,10 @@ public sealed class LocalStorageSettingsRepository : ISharedSettingsRepository
         return Load(settingsFactory, (DataLoadingMode?)dataLoadingMode);
     }
 
+    /// <summary>
+    /// Writes only the values set on the object onto the category as storage holds it now, so every
+    /// other key keeps what any repository or process stored last.
+    /// </summary>
     public void Store<T>(T settings, ISettingsFactory<T> settingsFactory) where T : ISettings
     {
         Settings stored = (Settings)(object)settings;
@@ -42,8 +46,8 @@ public sealed class LocalStorageSettingsRepository : ISharedSettingsRepository
 
         lock (sync)
         {
-            Dictionary<string, JsonElement> values = new(Read(category, dataLoadingMode: null).Values);
-            foreach ((var key, object? value) in stored.Values)
+            Dictionary<string, JsonElement> values = new(Read(category, DataLoadingMode.ForceReload).Values);
+            foreach ((var key, object? value) in stored.SetValues)
             {
                 values[key.Name] = JsonSerializer.SerializeToElement(value);
             }

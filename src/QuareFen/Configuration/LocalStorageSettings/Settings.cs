@@ -9,11 +9,12 @@ namespace QuareFen.Configuration.LocalStorageSettings;
 public abstract class Settings
 {
     private readonly Dictionary<Key, object?> values = new();
+    private readonly Dictionary<Key, object?> setValues = new();
 
     /// <summary>
-    /// Values filled by the repository and values set since, by key.
+    /// Only the values set through SetProperty, by key; the ones filled from storage are left out.
     /// </summary>
-    internal IReadOnlyDictionary<Key, object?> Values => values;
+    internal IReadOnlyDictionary<Key, object?> SetValues => setValues;
 
     internal IReadOnlyCollection<Key> DeclaredKeys => GetKeys();
 
@@ -39,7 +40,7 @@ public abstract class Settings
 
     protected void SetProperty<T>(T value, string propertyName)
     {
-        values[GetKey(propertyName)] = value;
+        values[GetKey(propertyName)] = setValues[GetKey(propertyName)] = value;
     }
 
     protected abstract T? GetDefaultValue<T>(string propertyName);
