@@ -13,7 +13,8 @@ public interface ISettingsRepository
     T Load<T>(ISettingsFactory<T> settingsFactory, DataLoadingMode dataLoadingMode) where T : ISettings;
 
     /// <summary>
-    /// Writes the values of the settings into their category; other keys of the category are kept.
+    /// Writes only the values set on the settings onto their category as storage holds it now, so every
+    /// other key keeps what any repository or process stored last.
     /// </summary>
     void Store<T>(T settings, ISettingsFactory<T> settingsFactory) where T : ISettings;
 

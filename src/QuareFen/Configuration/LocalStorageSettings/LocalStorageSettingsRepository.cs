@@ -35,10 +35,6 @@ public sealed class LocalStorageSettingsRepository : ISharedSettingsRepository
         return Load(settingsFactory, (DataLoadingMode?)dataLoadingMode);
     }
 
-    /// <summary>
-    /// Writes only the values set on the object onto the category as storage holds it now, so every
-    /// other key keeps what any repository or process stored last.
-    /// </summary>
     public void Store<T>(T settings, ISettingsFactory<T> settingsFactory) where T : ISettings
     {
         Settings stored = (Settings)(object)settings;
