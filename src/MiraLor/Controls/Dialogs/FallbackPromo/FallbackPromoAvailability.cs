@@ -60,8 +60,13 @@ public class FallbackPromoAvailability : IFallbackPromoAvailability
         // startup instead.
         if (lastSeenDate == DateTime.MinValue)
         {
-            // The user has never seen the promo!
-            quarefenRegistries.TryReadStartupDate(out DateTime firstStartup);
+            // The user has never seen the promo! Without a readable startup date the wait can't be
+            // counted, so the promo is not shown.
+            if (!quarefenRegistries.TryReadStartupDate(out DateTime firstStartup))
+            {
+                return false;
+            }
+
             // TimeSpan.Days counts only whole elapsed days. Example: 47 hours gives 1.
             daysAgo = (now - firstStartup).Days;
             daysAgoThreshold = config.InstalledDateThreshold;
