@@ -141,8 +141,7 @@ public sealed class WebPaywallService : IWebPaywallService
                 mtmSetup);
         }
 
-        string logMessage = $"Opening the web paywall for {clickedBy}.";
-        logger.LogInfo(logMessage);
+        logger.LogInfo($"Opening the web paywall for {clickedBy}.");
 
         // The view is tracked before the browser opens, so it is recorded even if opening the
         // address then fails.

@@ -79,8 +79,7 @@ public class FallbackPromoAvailability : IFallbackPromoAvailability
 
         // Once the promo has been shown, it stays available for the rest of that first 24-hour
         // window, as well as after the threshold.
-        bool showPromo = IsPromoDayToday(daysAgo, lastSeenDate) || daysAgo >= daysAgoThreshold;
-        return showPromo;
+        return IsPromoDayToday(daysAgo, lastSeenDate) || daysAgo >= daysAgoThreshold;
     }
 
     public void RecordShown()

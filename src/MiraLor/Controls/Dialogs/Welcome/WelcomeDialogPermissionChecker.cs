@@ -43,7 +43,6 @@ public class WelcomeDialogPermissionChecker
 
     private bool GetIsWelcomeDialogDisplayed()
     {
-        var settings = sharedSettingsRepository.Read<IWelcomeDialogSettings>();
-        return settings.IsWelcomeDialogDisplayed;
+        return sharedSettingsRepository.Read<IWelcomeDialogSettings>().IsWelcomeDialogDisplayed;
     }
 }
