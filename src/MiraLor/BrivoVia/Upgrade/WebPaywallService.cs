@@ -23,7 +23,7 @@ public sealed class WebPaywallService : IWebPaywallService
     const string ScreenName = "WebPaywall";
 
     readonly IDiscountCodeProvider discountCodeProvider;
-    readonly QuareFen.BrivoVia.IUserProvider userProvider;
+    readonly IUserProvider userProvider;
     readonly IDeviceIdService deviceIdService;
     readonly IABTestGroup abTestGroup;
     readonly IWebUrlBuilder webUrlBuilder;
@@ -43,7 +43,7 @@ public sealed class WebPaywallService : IWebPaywallService
 
     public WebPaywallService(
         IDiscountCodeProvider discountCodeProvider,
-        QuareFen.BrivoVia.IUserProvider userProvider,
+        IUserProvider userProvider,
         IDeviceIdService deviceIdService,
         IABTestGroup abTestGroup,
         IWebUrlBuilder webUrlBuilder,

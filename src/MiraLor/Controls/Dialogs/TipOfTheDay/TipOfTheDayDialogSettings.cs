@@ -44,7 +44,7 @@ public class TipOfTheDayDialogSettings
     {
         // Reads with FetchOnlyNew so the check sees recent writes from other readers; the answer
         // is only a preview, and only TryClaimNextTip records a showing.
-        return TryGetNextTip(applicationSettingsRepository.Read<ITipOfTheDayDialogSettings>(dataLoadingMode: QuareFen.Configuration.LocalStorageSettings.DataLoadingMode.FetchOnlyNew), utcNow, delayInMinutes, out tipNumber);
+        return TryGetNextTip(applicationSettingsRepository.Read<ITipOfTheDayDialogSettings>(dataLoadingMode: DataLoadingMode.FetchOnlyNew), utcNow, delayInMinutes, out tipNumber);
     }
 
     /// <summary>
